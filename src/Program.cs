@@ -50,7 +50,7 @@ namespace StreamNotifier
                 try
                 {
                     WebClient wc = new WebClient();
-                    wc.DownloadFile("http://updates.example/SNotifier/download/SNotifier.exe", Program.PATH + "SNotifier.exe");
+                    wc.DownloadFile(Properties.Settings.Default.UpdateHost + "download/SNotifier.exe", Program.PATH + "SNotifier.exe");
                     Process p = new Process();
                     p.StartInfo.FileName = Program.PATH + "SNotifier.exe";
                     p.Start();

@@ -231,7 +231,7 @@ namespace StreamNotifier
                     notifyIcon.BalloonTipText = text;
                     notifyIcon.BalloonTipTitle = title;
                     notifyIcon.ShowBalloonTip(time);
-                    System.Windows.Forms.SendKeys.SendWait("{ESCAPE}");
+                    System.Windows.Forms.SendKeys.SendWait("{ESC}");
                 }
             }
         }

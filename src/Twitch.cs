@@ -36,9 +36,9 @@ namespace StreamNotifier
             {
                 using (WebClient wc = new WebClient())
                 {
-                    string s = wc.DownloadString("https://api.twitch.tv/kraken/users/" + user + "/follows/channels?limit=9999");
+                    string s = wc.DownloadString(Properties.Settings.Default.TwitchApi + "users/" + user + "/follows/channels?limit=9999");
 
-                    s += wc.DownloadString("https://api.twitch.tv/kraken/streams/" + user);
+                    s += wc.DownloadString(Properties.Settings.Default.TwitchApi + "streams/" + user);
 
                     s = s.Replace("\"", "");
 
@@ -120,7 +120,7 @@ namespace StreamNotifier
                 {
                     try
                     {
-                        string s = wc.DownloadString("https://api.twitch.tv/kraken/streams/" + channel);
+                        string s = wc.DownloadString(Properties.Settings.Default.TwitchApi + "streams/" + channel);
                         if (!s.Contains("\"stream\":null"))
                         {
 

@@ -25,8 +25,8 @@ namespace StreamNotifier
             string notes = "";
             try
             {
-                version = wc.DownloadString("http://updates.example/SNotifier/update").Trim();
-                notes = wc.DownloadString("http://updates.example/SNotifier/notes").Trim();
+                version = wc.DownloadString(Properties.Settings.Default.UpdateHost + "update").Trim();
+                notes = wc.DownloadString(Properties.Settings.Default.UpdateHost + "notes").Trim();
                 wc = null;
             }
             catch

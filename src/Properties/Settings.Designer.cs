@@ -36,5 +36,23 @@ namespace StreamNotifier.Properties {
                 this["test"] = value;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://api.twitch.tv/kraken/")]
+        public string TwitchApi {
+            get {
+                return ((string)(this["TwitchApi"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://updates.example/SNotifier/")]
+        public string UpdateHost {
+            get {
+                return ((string)(this["UpdateHost"]));
+            }
+        }
     }
 }
