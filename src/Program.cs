@@ -40,6 +40,17 @@ namespace StreamNotifier
 
         public static Update update;
 
+        static Program()
+        {
+            _worker = new BackgroundWorker();
+
+            _worker.DoWork += new DoWorkEventHandler(bgWorker_DoWork);
+            _worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bgWorker_RunWorkerCompleted);
+
+            _worker.WorkerReportsProgress = true;
+            _worker.WorkerSupportsCancellation = true;
+        }
+
         [STAThread]
         static void Main()
         {
@@ -66,15 +77,6 @@ namespace StreamNotifier
                 update = new Update(Program.APPVERSION);
                 update.Check();
                 update = null;
-
-                _worker = new BackgroundWorker();
-
-                _worker.DoWork += new DoWorkEventHandler(bgWorker_DoWork);
-                _worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bgWorker_RunWorkerCompleted);
-
-                _worker.WorkerReportsProgress = true;
-                _worker.WorkerSupportsCancellation = true;
-
 
                 if (File.Exists(Program.PATH + "SNUpdater.exe"))
                 {
@@ -259,7 +261,7 @@ namespace StreamNotifier
                     {
                         foreach (string f in Program.streamfilters)
                         {
-                            if (e.Contains(f))
+                            if (e[1].ToLower().Contains(f.ToLower()))
                             {
                                 ret.Add(e);
                                 break;

@@ -13,9 +13,12 @@ namespace StreamNotifier
 
         public static SettingsWindow settingsWindow = new SettingsWindow();
         public static System.Timers.Timer timer;
+        private static System.Threading.SynchronizationContext context;
 
         public Tray()
         {
+            context = System.Threading.SynchronizationContext.Current;
+            notifyIcon.Text = ""; // as on .NET; Mono starts it as null, which BuildMenu reads
             Serializer.Deserialize();
             BuildMenu();
             notifyIcon.Icon = Properties.Resources.AppIcon;
@@ -222,6 +225,12 @@ namespace StreamNotifier
         }
         public static void ShowBalloon(ToolTipIcon tti, string text, string title, int time, bool over)
         {
+            // a balloon belongs to the thread that runs the tray, not to the poll's worker thread
+            if (System.Threading.SynchronizationContext.Current == null)
+            {
+                context.Send(delegate { ShowBalloon(tti, text, title, time, over); }, null);
+                return;
+            }
             if (Program.displayBalloon)
             {
                 if (!Program.balloonStatus)
