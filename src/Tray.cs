@@ -220,7 +220,10 @@ namespace StreamNotifier
             if (e.Button == MouseButtons.Left)
             {
                 MethodInfo mi = typeof(NotifyIcon).GetMethod("ShowContextMenu", BindingFlags.Instance | BindingFlags.NonPublic);
-                mi.Invoke(notifyIcon, null);
+                if (mi != null) // .NET's private ShowContextMenu; Mono has none and opens the menu on the right button only
+                {
+                    mi.Invoke(notifyIcon, null);
+                }
             }
         }
         public static void ShowBalloon(ToolTipIcon tti, string text, string title, int time, bool over)
