@@ -3,7 +3,7 @@
 # program's config at it and starts the program with Mono. STUB_PORT picks the port (default 8787).
 here=$(cd "$(dirname "$0")" && pwd)
 port=${STUB_PORT:-8787}
-bin="$here/../src/bin/Debug/net48"
+bin=$(cd "$here/../src/bin/Debug/net48" && pwd)
 cp "$bin/SNotifier.exe" "$here/SNotifier.exe"
 python3 "$here/stub.py" "$port" "$here/data.json" &
 stub=$!
