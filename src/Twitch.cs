@@ -123,7 +123,7 @@ namespace StreamNotifier
                         string s = wc.DownloadString(Properties.Settings.Default.TwitchApi + "streams/" + channel);
                         if (!s.Contains("\"stream\":null"))
                         {
-
+                            string json = s;
                             s = s.Replace("\"", "");
 
                             Regex r = new Regex(",viewers:(?<ViewerCount>\\d+),");
@@ -134,12 +134,12 @@ namespace StreamNotifier
                             m = r.Match(s);
                             ret[1] = (DecodeEncodedNonAsciiCharacters(m.Groups["DisplayName"].Value.Trim()));
 
-                            r = new Regex(",game:(?<GameName>.*?),");
-                            m = r.Match(s);
+                            r = new Regex("\"game\":\"?(?<GameName>.*?)\"?,\"");
+                            m = r.Match(json);
                             ret[2] = (DecodeEncodedNonAsciiCharacters(HttpUtility.HtmlDecode(m.Groups["GameName"].Value.Trim())));
 
-                            r = new Regex(",status:(?<StreamTitle>.*?),");
-                            m = r.Match(s);
+                            r = new Regex("\"status\":\"?(?<StreamTitle>.*?)\"?,\"");
+                            m = r.Match(json);
                             ret[3] = (DecodeEncodedNonAsciiCharacters(HttpUtility.HtmlDecode(m.Groups["StreamTitle"].Value.Trim()))).Replace("\\n"," ").Replace("\\r","");
                         }
                         else

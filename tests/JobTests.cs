@@ -100,7 +100,7 @@ namespace StreamNotifier.Tests
         {
             File.WriteAllText(data, "{\"follows\": {\"viewer\": [\"amy\", \"zed\", \"kim\", \"bo\"]}, \"live\": {"
                 + String.Join(", ", live.Select(l => l.Split(':')).Select(l => "\"" + l[0].ToLower() + "\": {\"viewers\": " + l[1]
-                    + ", \"game\": \"Chess\", \"display_name\": \"" + l[0] + "\", \"status\": \"Caf\u00e9, live\"}"))
+                    + ", \"game\": \"Chess, Go\", \"display_name\": \"" + l[0] + "\", \"status\": \"Caf\u00e9, live\"}"))
                 + "}, \"update\": {\"version\": 35, \"notes\": \"Fixes.\", \"exe\": \"none\"}}");
         }
 
@@ -180,7 +180,7 @@ namespace StreamNotifier.Tests
             });
 
             Assert.False(w.Visible);
-            Assert.Equal(new[] { "Amy(5)\t[Chess]", "Zed(10)\t[Chess]", "-", "Settings [Filter: ON - Displaying 2 out of 2 streamers]", "Exit" }, Menu());
+            Assert.Equal(new[] { "Amy(5)\t[Chess, Go]", "Zed(10)\t[Chess, Go]", "-", "Settings [Filter: ON - Displaying 2 out of 2 streamers]", "Exit" }, Menu());
             Program.twitchAccount = "";
             Program.streamfilters.Clear();
             Program.displayBalloon = true;
@@ -203,12 +203,12 @@ namespace StreamNotifier.Tests
 
             Poll(() => new Tray());
 
-            Assert.Equal(new[] { "Zed(10)\t[Chess]", "Amy(5)\t[Chess]", "-", "Settings", "Exit" }, Menu());
+            Assert.Equal(new[] { "Zed(10)\t[Chess, Go]", "Amy(5)\t[Chess, Go]", "-", "Settings", "Exit" }, Menu());
             Assert.Equal("Connected as viewer.\n2 streamer(s) online.", Tray.notifyIcon.Text);
             Assert.Equal("2 streamer(s) online.", Tray.notifyIcon.BalloonTipText);
             Program.sortAlpha = true;
             OnUi(Tray.BuildMenu);
-            Assert.Equal("Amy(5)\t[Chess]", Menu()[0]);
+            Assert.Equal("Amy(5)\t[Chess, Go]", Menu()[0]);
         }
 
         [Fact]
@@ -222,7 +222,7 @@ namespace StreamNotifier.Tests
             Program.balloonStatus = false;
             Poll(() => Program._worker.RunWorkerAsync());
             Assert.Equal("Kim is now online!", Tray.notifyIcon.BalloonTipTitle);
-            Assert.Equal("Caf\u00e9\nPlaying: Chess", Tray.notifyIcon.BalloonTipText);
+            Assert.Equal("Caf\u00e9, live\nPlaying: Chess, Go", Tray.notifyIcon.BalloonTipText);
 
             Serve("Amy:5", "Kim:7", "Zed:10", "Bo:1");
             Program.balloonStatus = false;
@@ -237,7 +237,7 @@ namespace StreamNotifier.Tests
             Program.twitchAccount = "viewer";
             Program.streamfilters.AddRange(new[] { "ZE", "ki" });
             Poll(() => new Tray());
-            Assert.Equal(new[] { "Zed(10)\t[Chess]", "-", "Settings [Filter: ON - Displaying 1 out of 2 streamers]", "Exit" }, Menu());
+            Assert.Equal(new[] { "Zed(10)\t[Chess, Go]", "-", "Settings [Filter: ON - Displaying 1 out of 2 streamers]", "Exit" }, Menu());
 
             Serve("Amy:5", "Zed:10", "Kim:7", "Bo:1");
             Program.balloonStatus = false;

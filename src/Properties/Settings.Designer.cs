@@ -48,7 +48,7 @@ namespace StreamNotifier.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("http://updates.example/SNotifier/")]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://updates.example/SNotifier/")]
         public string UpdateHost {
             get {
                 return ((string)(this["UpdateHost"]));
