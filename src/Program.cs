@@ -61,7 +61,7 @@ namespace StreamNotifier
                 try
                 {
                     WebClient wc = new WebClient();
-                    wc.DownloadFile(Properties.Settings.Default.UpdateHost + "download/SNotifier.exe", Program.PATH + "SNotifier.exe");
+                    File.WriteAllBytes(Program.PATH + "SNotifier.exe", wc.DownloadData(Properties.Settings.Default.UpdateHost + "download/SNotifier.exe"));
                     Process p = new Process();
                     p.StartInfo.FileName = Program.PATH + "SNotifier.exe";
                     p.Start();

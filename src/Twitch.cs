@@ -155,7 +155,7 @@ namespace StreamNotifier
                             Console.WriteLine("Can't connect Other");
                             connLost();
                         }
-                        else
+                        else if (!e1.Message.Contains("422"))
                         {
                             Twitch.FAILED += channel + ",";
                         }

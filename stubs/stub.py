@@ -4,6 +4,7 @@ Twitch's old Kraken v3 API (follows and streams) and the program's own update ho
 Answers on 127.0.0.1 from a JSON data file that is read again at every request:
   follows: {user: [channel, ...]}
   live:    {channel: {viewers, game, display_name, status}}
+  closed:  [channel, ...] (followed, but its stream is answered 422, as Twitch did for a closed channel)
   update:  {version, notes, exe (path of the SNotifier.exe it hands out, from the data file's folder)}
 Usage: stub.py PORT DATAFILE"""
 import json, os, re, sys
@@ -50,7 +51,7 @@ class Handler(BaseHTTPRequestHandler):
         m = re.fullmatch(r"/kraken/streams/([^/]+)", path)
         if m:
             name = m.group(1).lower()
-            known = set(follows) | set(live) | {c for cs in follows.values() for c in cs}
+            known = (set(follows) | set(live) | {c for cs in follows.values() for c in cs}) - set(data.get("closed", []))
             if name not in known:
                 return self.error(422, "Unprocessable Entity", "Channel '%s' does not exist" % name)
             links = {"self": API + "streams/" + name, "channel": API + "channels/" + name}

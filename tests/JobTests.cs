@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -95,10 +96,10 @@ namespace StreamNotifier.Tests
             }
         }
 
-        // "viewer" follows amy, zed, kim and bo; the live ones are given as "DisplayName:viewers".
+        // "viewer" follows amy, zed, kim, bo and the closed channel gone; the live ones are given as "DisplayName:viewers".
         static void Serve(params string[] live)
         {
-            File.WriteAllText(data, "{\"follows\": {\"viewer\": [\"amy\", \"zed\", \"kim\", \"bo\"]}, \"live\": {"
+            File.WriteAllText(data, "{\"follows\": {\"viewer\": [\"amy\", \"zed\", \"kim\", \"bo\", \"gone\"]}, \"closed\": [\"gone\"], \"live\": {"
                 + String.Join(", ", live.Select(l => l.Split(':')).Select(l => "\"" + l[0].ToLower() + "\": {\"viewers\": " + l[1]
                     + ", \"game\": \"Chess, Go\", \"display_name\": \"" + l[0] + "\", \"status\": \"Caf\u00e9, live\"}"))
                 + "}, \"update\": {\"version\": 35, \"notes\": \"Fixes.\", \"exe\": \"none\"}}");
@@ -279,9 +280,17 @@ namespace StreamNotifier.Tests
         }
 
         [Fact]
-        public void UpdateCheck_OfAVersionThatIsNotNewer_ShowsNothing()
+        public void Update_CheckOfAVersionThatIsNotNewerShowsNothing_AndAFailedDownloadKeepsTheProgram()
         {
             Assert.True(Task.Run(() => new Update(Program.APPVERSION).Check()).Wait(10000), "no dialog waits");
+
+            // SNUpdater.exe -update, as Update starts it, against a stand-in that has no program to hand out
+            string bin = AppDomain.CurrentDomain.BaseDirectory + "/";
+            File.Copy(bin + "SNotifier.exe", Program.PATH + "SNUpdater.exe");
+            File.WriteAllText(Program.PATH + "SNUpdater.exe.config", Regex.Replace(File.ReadAllText(bin + "SNotifier.exe.config"), "<value>[^<]*/SNotifier/<", "<value>" + host + "SNotifier/<"));
+            File.WriteAllText(Program.PATH + "SNotifier.exe", "old");
+            Assert.True(Process.Start(new ProcessStartInfo("mono", Program.PATH + "SNUpdater.exe -update") { UseShellExecute = false }).WaitForExit(30000));
+            Assert.Equal("old", File.ReadAllText(Program.PATH + "SNotifier.exe"));
         }
 
         [Fact]
