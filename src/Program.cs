@@ -35,7 +35,7 @@ namespace StreamNotifier
         public static bool save = true;
         public static bool sortAlpha = false;
         public static string LATEST = "";
-        public static string PATH = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location.ToString()).Replace("\\", "/") + "/";
+        public static string PATH = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).Replace("\\", "/") + "/";
         public static BackgroundWorker _worker;
 
         public static Update update;
@@ -123,14 +123,14 @@ namespace StreamNotifier
         {
             int IComparer.Compare(object x, object y)
             {
-                return ((new CaseInsensitiveComparer()).Compare(((object[])(x))[1], ((object[])(y))[1]));
+                return new CaseInsensitiveComparer().Compare(((object[])x)[1], ((object[])y)[1]);
             }
         }
         public class sorterClassViews : IComparer
         {
             int IComparer.Compare(object x, object y)
             {
-                return Convert.ToInt32(((object[])(y))[0]).CompareTo(Convert.ToInt32(((object[])(x))[0]));
+                return Convert.ToInt32(((object[])y)[0]).CompareTo(Convert.ToInt32(((object[])x)[0]));
             }
         }
 

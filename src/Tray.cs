@@ -203,12 +203,12 @@ namespace StreamNotifier
         }
         public static void mNotifyIcon_BalloonTipClicked(object sender, EventArgs e)
         {
-            if (((NotifyIcon)(sender)).BalloonTipText.Contains("update your profile"))
+            if (((NotifyIcon)sender).BalloonTipText.Contains("update your profile"))
             {
                 settingsWindow.Show();
                 settingsWindow.Focus();
             }
-            if (((NotifyIcon)(sender)).BalloonTipTitle.Contains(" is now online!"))
+            if (((NotifyIcon)sender).BalloonTipTitle.Contains(" is now online!"))
             {
                 Process.Start("http://www.twitch.tv/" + Program.LATEST);
             }
@@ -243,7 +243,7 @@ namespace StreamNotifier
                     notifyIcon.BalloonTipText = text;
                     notifyIcon.BalloonTipTitle = title;
                     notifyIcon.ShowBalloonTip(time);
-                    System.Windows.Forms.SendKeys.SendWait("{ESC}");
+                    SendKeys.SendWait("{ESC}");
                 }
             }
         }

@@ -132,15 +132,15 @@ namespace StreamNotifier
 
                             r = new Regex(",display_name:(?<DisplayName>.*?),");
                             m = r.Match(s);
-                            ret[1] = (DecodeEncodedNonAsciiCharacters(m.Groups["DisplayName"].Value.Trim()));
+                            ret[1] = DecodeEncodedNonAsciiCharacters(m.Groups["DisplayName"].Value.Trim());
 
                             r = new Regex("\"game\":\"?(?<GameName>.*?)\"?,\"");
                             m = r.Match(json);
-                            ret[2] = (DecodeEncodedNonAsciiCharacters(HttpUtility.HtmlDecode(m.Groups["GameName"].Value.Trim())));
+                            ret[2] = DecodeEncodedNonAsciiCharacters(HttpUtility.HtmlDecode(m.Groups["GameName"].Value.Trim()));
 
                             r = new Regex("\"status\":\"?(?<StreamTitle>.*?)\"?,\"");
                             m = r.Match(json);
-                            ret[3] = (DecodeEncodedNonAsciiCharacters(HttpUtility.HtmlDecode(m.Groups["StreamTitle"].Value.Trim()))).Replace("\\n"," ").Replace("\\r","");
+                            ret[3] = DecodeEncodedNonAsciiCharacters(HttpUtility.HtmlDecode(m.Groups["StreamTitle"].Value.Trim())).Replace("\\n"," ").Replace("\\r","");
                         }
                         else
                         {

@@ -20,7 +20,7 @@ namespace StreamNotifier
         public void Check()
         {
             wc = new WebClient();
-            wc.Encoding = System.Text.Encoding.ASCII;
+            wc.Encoding = Encoding.ASCII;
             string version = "";
             string notes = "";
             try
@@ -41,7 +41,7 @@ namespace StreamNotifier
 
             if (Int32.TryParse(version, out v))
             {
-                if (Convert.ToInt32(version.Split(',')[0]) > this.version)
+                if (v > this.version)
                 {
                     DialogResult result = MessageBox.Show("A new version of Stream Notifier is available for download. Click OK to download the latest version of Stream Notifier!"
                     + "\n\nRELEASE NOTES:\n" + notes, "Software update available", MessageBoxButtons.OKCancel, MessageBoxIcon.Question);
