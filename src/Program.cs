@@ -226,18 +226,18 @@ namespace StreamNotifier
             }
             else if (users.Count > 1 && users.Count != Program.streamers.Count)
             {
-                string us = "";
+                string names = "";
                 for (int i = 0; i < users.Count; i++)
                 {
                     if (i < users.Count - 1)
-                        us += ((string[])users[i])[1] + ", ";
+                        names += ((string[])users[i])[1] + ", ";
                     else
                     {
-                        us = us.Remove(us.Length - 1);
-                        us += " and " + ((string[])users[i])[1];
+                        names = names.Remove(names.Length - 1);
+                        names += " and " + ((string[])users[i])[1];
                     }
                 }
-                Tray.ShowBalloon(ToolTipIcon.Info, us + " are now online!", "New streamers online!", 40000, false);
+                Tray.ShowBalloon(ToolTipIcon.Info, names + " are now online!", "New streamers online!", 40000, false);
             }
         }
         private static ArrayList compareLists()
@@ -245,11 +245,11 @@ namespace StreamNotifier
             ArrayList ret = new ArrayList();
             bool match = false;
 
-            foreach (string[] e in Program.streamers)
+            foreach (string[] streamer in Program.streamers)
             {
-                foreach (string[] o in Program.OLDstreamers)
+                foreach (string[] old in Program.OLDstreamers)
                 {
-                    if (o[1] == e[1])
+                    if (old[1] == streamer[1])
                     {
                         match = true;
                         break;
@@ -261,9 +261,9 @@ namespace StreamNotifier
                     {
                         foreach (string f in Program.streamfilters)
                         {
-                            if (e[1].ToLower().Contains(f.ToLower()))
+                            if (streamer[1].ToLower().Contains(f.ToLower()))
                             {
-                                ret.Add(e);
+                                ret.Add(streamer);
                                 break;
                             }
 
@@ -271,7 +271,7 @@ namespace StreamNotifier
                     }
                     else
                     {
-                        ret.Add(e);
+                        ret.Add(streamer);
                     }
                 }
                 match = false;

@@ -22,9 +22,9 @@ namespace StreamNotifier
             Serializer.Deserialize();
             BuildMenu();
             notifyIcon.Icon = Properties.Resources.AppIcon;
-            notifyIcon.BalloonTipClicked += new EventHandler(mNotifyIcon_BalloonTipClicked);
-            notifyIcon.BalloonTipClosed += new EventHandler(mNotifyIcon_BalloonTipClosed);
-            notifyIcon.BalloonTipShown += new EventHandler(mNotifyIcon_BalloonTipShown);
+            notifyIcon.BalloonTipClicked += new EventHandler(notifyIcon_BalloonTipClicked);
+            notifyIcon.BalloonTipClosed += new EventHandler(notifyIcon_BalloonTipClosed);
+            notifyIcon.BalloonTipShown += new EventHandler(notifyIcon_BalloonTipShown);
             notifyIcon.MouseClick += new MouseEventHandler(notifyIcon_MouseClick);
 
             timer = new System.Timers.Timer(120000); // Two Minute Default
@@ -49,9 +49,9 @@ namespace StreamNotifier
             Program.tempstreamers.Sort(comp);
 
             MenuItem mi;
-            MenuItem temp = null;
+            MenuItem statusItem = null;
             notifyIcon.ContextMenu = new ContextMenu();
-            MenuItem seperator = new MenuItem("-");
+            MenuItem separator = new MenuItem("-");
             MenuItem settings = new MenuItem("Settings", new EventHandler(ShowSettings));
             MenuItem exit = new MenuItem("Exit", new EventHandler(Tray.Exit));
 
@@ -96,7 +96,7 @@ namespace StreamNotifier
                     mi.Enabled = false;
                     notifyIcon.ContextMenu.MenuItems.Add(mi);
                 }
-                notifyIcon.ContextMenu.MenuItems.Add(seperator);
+                notifyIcon.ContextMenu.MenuItems.Add(separator);
             }
             else
             {
@@ -104,7 +104,7 @@ namespace StreamNotifier
                 {
                     if (Program.menuStatus != "" && !Twitch.FIRSTRUNCOMPLETED)
                     {
-                        temp = new MenuItem(Program.menuStatus);
+                        statusItem = new MenuItem(Program.menuStatus);
                         if (!Program.balloonShown)
                         {
                             ShowBalloon(ToolTipIcon.Warning, "Unable to connect to Twitch servers.\nRetrying. Please wait...", "Connection Failed", 40000, false);
@@ -113,22 +113,22 @@ namespace StreamNotifier
                     }
                     else if (!Program._worker.IsBusy && Program.tempstreamers.Count == 0 && !Twitch.FIRSTRUNCOMPLETED && notifyIcon.Text.Contains("Retrieving"))
                     {
-                        temp = new MenuItem("No streamers online.");
+                        statusItem = new MenuItem("No streamers online.");
                         ShowBalloon(ToolTipIcon.Info, "None of the streamers whom you follow are online.", "No Streamers Online.", 40000, false);
                         notifyIcon.Text = "Connected as " + Program.twitchAccount + ".\nNo streamers online.";
                     }
                     else if (Program.tempstreamers.Count == 0 && !Program.UserNotFound)
                     {
-                        temp = new MenuItem("No streamers online.");
+                        statusItem = new MenuItem("No streamers online.");
                     }
                     else if (Program.tempstreamers.Count == 0 && Program.UserNotFound)
                     {
-                        temp = new MenuItem("Account not found.");
+                        statusItem = new MenuItem("Account not found.");
                     }
 
-                    temp.Enabled = false;
-                    notifyIcon.ContextMenu.MenuItems.Add(temp);
-                    notifyIcon.ContextMenu.MenuItems.Add(seperator);
+                    statusItem.Enabled = false;
+                    notifyIcon.ContextMenu.MenuItems.Add(statusItem);
+                    notifyIcon.ContextMenu.MenuItems.Add(separator);
                 }
             }
 
@@ -155,10 +155,10 @@ namespace StreamNotifier
 
             if (Program.UserNotFound)
             {
-                temp = new MenuItem("Account not found.");
-                temp.Enabled = false;
-                notifyIcon.ContextMenu.MenuItems.Add(temp);
-                notifyIcon.ContextMenu.MenuItems.Add(seperator);
+                statusItem = new MenuItem("Account not found.");
+                statusItem.Enabled = false;
+                notifyIcon.ContextMenu.MenuItems.Add(statusItem);
+                notifyIcon.ContextMenu.MenuItems.Add(separator);
             }
 
 
@@ -191,17 +191,17 @@ namespace StreamNotifier
         {
             Process.Start("http://www.twitch.tv/" + ((MenuItem)sender).Text.Split(new char[] { '(' })[0]);
         }
-        public static void mNotifyIcon_BalloonTipShown(object sender, EventArgs e)
+        public static void notifyIcon_BalloonTipShown(object sender, EventArgs e)
         {
             Program.balloonStatus = true;
 
         }
-        public static void mNotifyIcon_BalloonTipClosed(object sender, EventArgs e)
+        public static void notifyIcon_BalloonTipClosed(object sender, EventArgs e)
         {
             Program.balloonStatus = false;
             Program.LATEST = "";
         }
-        public static void mNotifyIcon_BalloonTipClicked(object sender, EventArgs e)
+        public static void notifyIcon_BalloonTipClicked(object sender, EventArgs e)
         {
             if (((NotifyIcon)sender).BalloonTipText.Contains("update your profile"))
             {

@@ -157,7 +157,7 @@ namespace StreamNotifier.Tests
             Assert.NotNull(Tray.notifyIcon.Icon);
             Assert.Equal(new[] { "Account not found.", "-", "Settings", "Exit" }, Menu());
             Assert.Equal("Welcome to Stream Notifier", Tray.notifyIcon.BalloonTipTitle);
-            OnUi(() => Tray.mNotifyIcon_BalloonTipClicked(Tray.notifyIcon, EventArgs.Empty));
+            OnUi(() => Tray.notifyIcon_BalloonTipClicked(Tray.notifyIcon, EventArgs.Empty));
             Assert.True(Tray.settingsWindow.Visible);
             OnUi(() => Tray.settingsWindow.Close());
             Assert.False(Tray.settingsWindow.Visible);
