@@ -29,7 +29,7 @@ namespace StreamNotifier.Tests
 
     // Each test starts the tray as Main does, on one thread that runs the message loop, against stubs/stub.py.
     [TestCaseOrderer("StreamNotifier.Tests.ExitLast", "SNotifier.Tests")]
-    public class JobTests : IDisposable
+    public class StreamNotifierTests : IDisposable
     {
         static readonly string data = Path.GetTempFileName();
         static readonly string host = "http://127.0.0.1:" + FreePort() + "/";
@@ -39,7 +39,7 @@ namespace StreamNotifier.Tests
         static Thread ui;
 
         // Mono may set up Tray's statics when a method that names them is compiled: the tray's thread does it first.
-        public JobTests()
+        public StreamNotifierTests()
         {
             if (ui == null)
             {
